@@ -32,7 +32,7 @@ namespace KBpRevenServer
 
         /// <summary>
         /// Listens on 127.0.0.1 (port 0 takes a free one) and returns the port. A session that sends
-        /// nothing for idleSeconds is closed, as the real server ends an inactive session.
+        /// nothing for idleSeconds is aborted, as the real server aborts an inactive session.
         /// </summary>
         public static int Start(int port, int idleSeconds)
         {
