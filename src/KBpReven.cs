@@ -310,11 +310,11 @@ namespace KBpRevenBD
             }
             catch (TimeoutException Exc)
             {
-                // A timeout during login does not throw; the caller gets 0 with the timeout text
-                // in p_txtError.
+                // A timeout during login does not throw; the caller gets -1, a failure, with the
+                // timeout text in p_txtError.
                 p_data_out = 0;
                 p_txtError = Exc.Message;
-                return 0;
+                return -1;
             }
             catch (Exception Exc)
             {
@@ -533,7 +533,7 @@ namespace KBpRevenBD
         #region Private
         /// <summary>
         /// Rebuilds the channel, then logs in again with the stored login data; any nonzero login
-        /// result is raised with the service's error text. Both steps must come before the caller's
+        /// result is raised with its error text. Both steps must come before the caller's
         /// retry.
         /// </summary>
         private void InicializaServer()
@@ -553,7 +553,8 @@ namespace KBpRevenBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // The channel this replaces is neither closed nor aborted here.
+            // The channel this replaces is aborted, as it may already be faulted.
+            if (this.com != null) ((IClientChannel)this.com).Abort();
             this.com = new ServiceWrapper<IKBpRevenWCF>(valueA,valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)

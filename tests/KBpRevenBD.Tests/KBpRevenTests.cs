@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -34,6 +38,16 @@ namespace KBpRevenBD.Tests
             Assert.Equal(0, server.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana" }, dataOut);
             Assert.Equal("", error);
+
+            // A server that accepts the connection and never answers: the login times out.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using KBpReven stalled = Connect(((IPEndPoint)silent.LocalEndpoint).Port, null);
+            IContextChannel channel = (IContextChannel)typeof(KBpReven).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(stalled);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            Assert.NotEqual(0, stalled.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+            Assert.NotEmpty(error);
+            silent.Stop();
         }
 
         [Fact]
