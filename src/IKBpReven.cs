@@ -12,7 +12,7 @@ namespace KBpRevenBD
     [Guid("EBAD3F28-0FA2-4CF7-9D79-7A5943B74CA7")]
 	public interface IKBpReven
 	{
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -36,8 +36,8 @@ namespace KBpRevenBD
         /// Endpoint arguments kept from Set_Appserver so a reconnect builds the channel with the
         /// same values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Text shown to the user on timeouts and on communication errors in the methods that do
         /// not retry.
@@ -538,7 +538,7 @@ namespace KBpRevenBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror)
                 != 0)
             {
@@ -548,14 +548,14 @@ namespace KBpRevenBD
         #endregion
         #region IKBpReven Members
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // The channel this replaces is aborted, as it may already be faulted.
             if (this.com != null) ((IClientChannel)this.com).Abort();
-            this.com = new ServiceWrapper<IKBpRevenWCF>(valueA,valueB).Channel;
+            this.com = new ServiceWrapper<IKBpRevenWCF>(host,port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
