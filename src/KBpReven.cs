@@ -140,7 +140,7 @@ namespace KBpRevenBD
             object[] Data2;
             if (!(Data is DBNull))
             {
-                Data2 = (Object[])Data;
+                Data2 = (object[])Data;
             }
             else 
             {
@@ -200,8 +200,7 @@ namespace KBpRevenBD
         {
             try
             {
-                object result = this.com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -284,10 +283,9 @@ namespace KBpRevenBD
             try
             {
                 this.g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
 
-                int ret = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int ret = this.com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return ret;
             }
@@ -326,23 +324,23 @@ namespace KBpRevenBD
         public int Generic(object pDataIN, out object	pDataOUT)
         {
 
-            object[] temp;
+            object[] pDataIN2;
             // Only DBNull is replaced by [""]; any other non-array value fails the cast before the
             // try and escapes unwrapped.
             if (!(pDataIN  is DBNull))
             {
-                temp = (object[])pDataIN;
+                pDataIN2 = (object[])pDataIN;
             }
             else
             {
-                temp = new object[1];
-                temp[0] = "";
+                pDataIN2 = new object[1];
+                pDataIN2[0] = "";
             }
 
             try
             {
                 object[] pDataOUT2;
-                int result = this.com.Generic(temp, out pDataOUT2);
+                int result = this.com.Generic(pDataIN2, out pDataOUT2);
                 pDataOUT = pDataOUT2;
                 return result;
             }
@@ -373,8 +371,7 @@ namespace KBpRevenBD
 		{
             try
             {
-                DateTime pFechaServidor = this.com.BuscarFechaServidor();
-                return pFechaServidor;
+                return this.com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -422,10 +419,9 @@ namespace KBpRevenBD
 		{
             try
             {
-                object[] p1 = (object[])pArrPrograma;
-                object[] p5;
-                this.com.BuscarPathProgramaArreglo(p1, pStParams, pStTipUsua, pStCodUsua, out p5);
-                pDataOUT = p5;
+                object[] pDataOUT2;
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                pDataOUT = pDataOUT2;
             }
             catch (FaultException ex)
             {
@@ -449,9 +445,7 @@ namespace KBpRevenBD
 		{
             try
             {
-                object[] p = (object[])pDataIN;
-                int result = this.com.GenerarRMT(p);
-                return result;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -475,8 +469,7 @@ namespace KBpRevenBD
 		{
             try
             {
-                object[] p2 = (object[])pDataIN;
-                this.com.AsignaEmpresa(p2);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -500,10 +493,9 @@ namespace KBpRevenBD
         {
             try
             {
-                object[] p2 = (object[])pDataIN;
-                object[] p3;
-                int result = this.com.EjecutarSQL(p2, out p3, out pStError);
-                pDataOUT = p3;
+                object[] pDataOUT2;
+                int result = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
+                pDataOUT = pDataOUT2;
                 return result;
             }
             catch (FaultException ex)
@@ -577,7 +569,7 @@ namespace KBpRevenBD
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)this.com)).Close();
+                    ((IClientChannel)this.com).Close();
                 }
             }
         }
